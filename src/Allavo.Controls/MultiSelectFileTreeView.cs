@@ -321,16 +321,16 @@ namespace Allavo.Controls
                 string path = "";
                 if (pathElements.GetValue(0).ToString() == "Desktop")
                 {
-                    path = SpecialDirectories.Desktop + @"\";
+                    path = SpecialDirectories.Desktop + Path.DirectorySeparatorChar;
                     for (int i = 1; i < pathElements.Length; i++)
                     {
-                        path = path + (string)pathElements[i] + @"\";
+                        path = path + (string)pathElements[i] + Path.DirectorySeparatorChar;
                     }
                     dir = new DirectoryInfo(path);
                 }
                 else
                 {
-                    dir = new DirectoryInfo(parentNode.FullPath + @"\");
+                    dir = parentNode.Tag as DirectoryInfo ?? ((DriveInfo)parentNode.Tag).RootDirectory;
                 }
                 parentNode.Tag = dir;
                 parentNode.Nodes[0].Remove();
