@@ -7,7 +7,7 @@ namespace Allavo.Controls.Tests
 {
     public class MultiSelectFileTreeViewTests : IDisposable
     {
-        private class TreeView : MultiSelectFileTreeView
+        private class MenuTreeView : MultiSelectFileTreeView
         {
             public void ClickMenu(string text)
             {
@@ -16,7 +16,7 @@ namespace Allavo.Controls.Tests
         }
 
         private readonly DirectoryInfo _folder;
-        private readonly TreeView _tree = new TreeView();
+        private readonly MenuTreeView _tree = new MenuTreeView();
 
         public MultiSelectFileTreeViewTests()
         {
