@@ -95,10 +95,12 @@ namespace Allavo.Controls
                     TreeNode startNode = new TreeNode();
                     //endnode is the end node in the selection
                     TreeNode endNode = new TreeNode();
+                    //siblings are the nodes beside the selected node, the tree's own nodes at the top
+                    TreeNodeCollection siblings = (SelectedNode.Parent != null) ? SelectedNode.Parent.Nodes : Nodes;
 
-                    if (_prevNode.Level != SelectedNode.Level)
+                    if (_prevNode == null || _prevNode.Parent != SelectedNode.Parent)
                     {
-                        startNode = SelectedNode.Parent.Nodes[0];
+                        startNode = siblings[0];
                         endNode = e.Node;
                     }
                     else
@@ -109,7 +111,7 @@ namespace Allavo.Controls
 
                     for (int i = startNode.Index; i <= endNode.Index; i++)
                     {
-                        TreeNode selNode = SelectedNode.Parent.Nodes[i];
+                        TreeNode selNode = siblings[i];
                         selNode.Checked = true;
                         if (selNode.Tag.GetType() != typeof(FileInfo))
                         {
@@ -188,7 +190,7 @@ namespace Allavo.Controls
                     case "select all files":
                         foreach (TreeNode node in selNode.Nodes)
                         {
-                            if (node.Tag.GetType() == typeof(FileInfo))
+                            if (node.Tag is FileInfo)
                             {
                                 node.Checked = true;
                             }
@@ -333,7 +335,6 @@ namespace Allavo.Controls
                     dir = parentNode.Tag as DirectoryInfo ?? ((DriveInfo)parentNode.Tag).RootDirectory;
                 }
                 parentNode.Tag = dir;
-                parentNode.Nodes[0].Remove();
                 foreach (DirectoryInfo subDir in dir.GetDirectories())
                 {
                     TreeNode subNode = new TreeNode();
@@ -355,6 +356,8 @@ namespace Allavo.Controls
                     fileNode.Tag = file;
                     parentNode.Nodes.Add(fileNode);
                 }
+                //the placeholder goes once the folder is read, so a folder that could not be read is tried again
+                parentNode.Nodes[0].Remove();
             }
             catch (Exception ex)
             {
@@ -372,7 +375,7 @@ namespace Allavo.Controls
             {
                 if (e.Node.Nodes[0].Text == "")
                 {
-                    EnumerateDirectory(e.Node);
+                    e.Cancel = EnumerateDirectory(e.Node) == null;
                 }
             }
             catch (Exception ex)

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -27,8 +28,18 @@ namespace Allavo.Controls.Tests
 
         public void Dispose()
         {
+            HoldShift(false);
             _tree.Dispose();
             _folder.Delete(true);
+        }
+
+        // Control.ModifierKeys reads Mono's X11 keyboard state: hold Shift down in it.
+        private static void HoldShift(bool down)
+        {
+            Type x11 = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUIX11");
+            object keyboard = x11.GetField("Keyboard", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            byte[] state = (byte[])keyboard.GetType().GetField("key_state_table", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(keyboard);
+            state[(int)Keys.ShiftKey] = (byte)(down ? 0x80 : 0);
         }
 
         private TreeNode PopulateAndExpand()
@@ -120,6 +131,27 @@ namespace Allavo.Controls.Tests
             Assert.True(folder.Checked);
             Assert.True(folder.IsExpanded);
             Assert.Equal("c", folder.Nodes[0].Text);
+        }
+
+        [Fact]
+        public void ShiftSelectingChecksTheRunOfSiblingsOnly()
+        {
+            File.WriteAllText(Path.Combine(_folder.FullName, "b", "x.txt"), "");
+            TreeNode root = PopulateAndExpand();
+            Assert.True(_tree.PopulateAtPath(Path.Combine(_folder.FullName, "b")));
+            TreeNode other = _tree.Nodes[1];
+            other.Expand();
+            HoldShift(true);
+
+            // nothing selected before, among top-level nodes
+            _tree.SelectedNode = other;
+            Assert.True(root.Checked && other.Checked);
+
+            // after a node at the same depth in another folder
+            _tree.SelectedNode = root.Nodes[1];
+            _tree.SelectedNode = other.Nodes[0];
+            Assert.True(other.Nodes[0].Checked);
+            Assert.False(other.Nodes[1].Checked || root.Nodes[1].Checked);
         }
 
         [Fact]
