@@ -49,7 +49,7 @@ namespace Allavo.Controls
                 ImageIndexes["File"] = 3;
 
                 BeforeExpand += uxTreeView_BeforeExpand;
-                MouseDown += MultiSelectFileTreeView_MouseDown; ;
+                MouseDown += MultiSelectFileTreeView_MouseDown;
                 AfterCheck += MultiSelectFileTreeView_AfterCheck;
                 BeforeSelect += MultiSelectFileTreeView_BeforeSelect;
                 AfterSelect += MultiSelectFileTreeView_AfterSelect;
@@ -105,7 +105,7 @@ namespace Allavo.Controls
                     }
                     else
                     {
-                        startNode = (_prevNode.Index < SelectedNode.Index) ? _prevNode : SelectedNode; ;
+                        startNode = (_prevNode.Index < SelectedNode.Index) ? _prevNode : SelectedNode;
                         endNode = (SelectedNode.Index > _prevNode.Index) ? SelectedNode : _prevNode;
                     }
 
