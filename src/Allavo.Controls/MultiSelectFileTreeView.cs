@@ -43,10 +43,10 @@ namespace Allavo.Controls
                 _nodeMenu.Items.Add(fileContextDeSelect);
 
                 ImageIndexes = new Dictionary<string, int>();
-                ImageIndexes["HardDrive"] = 0;
-                ImageIndexes["CDROM"] = 1;
-                ImageIndexes["Folder"] = 2;
-                ImageIndexes["File"] = 3;
+                ImageIndexes["HardDrive"] = (int)MultiSelectImageIndexes.HardDrive;
+                ImageIndexes["CDROM"] = (int)MultiSelectImageIndexes.CDROM;
+                ImageIndexes["Folder"] = (int)MultiSelectImageIndexes.Folder;
+                ImageIndexes["File"] = (int)MultiSelectImageIndexes.File;
 
                 BeforeExpand += uxTreeView_BeforeExpand;
                 MouseDown += MultiSelectFileTreeView_MouseDown;
