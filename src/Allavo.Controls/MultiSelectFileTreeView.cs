@@ -321,12 +321,12 @@ namespace Allavo.Controls
                 char[] split = { '\\' };
                 string[] pathElements = parentNode.FullPath.Split(split);
                 string path = "";
-                if (pathElements.GetValue(0).ToString() == "Desktop")
+                if (pathElements[0] == "Desktop")
                 {
                     path = SpecialDirectories.Desktop + Path.DirectorySeparatorChar;
                     for (int i = 1; i < pathElements.Length; i++)
                     {
-                        path = path + (string)pathElements[i] + Path.DirectorySeparatorChar;
+                        path = path + pathElements[i] + Path.DirectorySeparatorChar;
                     }
                     dir = new DirectoryInfo(path);
                 }
