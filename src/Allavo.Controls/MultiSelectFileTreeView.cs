@@ -48,7 +48,7 @@ namespace Allavo.Controls
                 ImageIndexes["Folder"] = (int)MultiSelectImageIndexes.Folder;
                 ImageIndexes["File"] = (int)MultiSelectImageIndexes.File;
 
-                BeforeExpand += uxTreeView_BeforeExpand;
+                BeforeExpand += MultiSelectFileTreeView_BeforeExpand;
                 MouseDown += MultiSelectFileTreeView_MouseDown;
                 AfterCheck += MultiSelectFileTreeView_AfterCheck;
                 BeforeSelect += MultiSelectFileTreeView_BeforeSelect;
@@ -369,7 +369,7 @@ namespace Allavo.Controls
 
         #region Event Handlers
 
-        private void uxTreeView_BeforeExpand(object sender, TreeViewCancelEventArgs e)
+        private void MultiSelectFileTreeView_BeforeExpand(object sender, TreeViewCancelEventArgs e)
         {
             try
             {
